@@ -17,7 +17,7 @@ namespace ObviRio
                 case null:
                     return true;
                 case bool b:
-                    return b;
+                    return !b;
                 case int i:
                     return i == 0;
                 case double d:
