@@ -15,7 +15,8 @@ namespace ObviRio
         private string url;
         private string localVersion;
         private string serverVersion;
-        private string apiUrl = "https://api.update-service.example/update-checker/check/ref/";
+        // UPDATE_API_URL, when set, stands in place of the service's base address.
+        private string apiUrl = (Environment.GetEnvironmentVariable("UPDATE_API_URL") ?? "https://api.update-service.example") + "/update-checker/check/ref/";
 
         private string IniFilePath;
         private INIClass INIFile;
@@ -25,8 +26,8 @@ namespace ObviRio
             this.appId = appId;
             this.url = url;
             this.localVersion = localVersion;
-            // The folder must already exist, because CreateText does not create directories.
             this.IniFilePath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "GardeZa\\" + appId + "\\updater.ini");
+            Directory.CreateDirectory(Path.GetDirectoryName(IniFilePath));
             if (!File.Exists(IniFilePath))
             {
                 // Close releases the handle at once so the INI calls can open the file.
@@ -63,6 +64,7 @@ namespace ObviRio
                             ProcessHelper.RunProcessAsync(url);
                         }
                     }
+                    INIFile.WriteValue("", "lastcheck", DateTime.Now.ToString("dd-MM-yyyy-HH-mm-ss", CultureInfo.InvariantCulture));
                 }
             }).Start();
         }
