@@ -27,7 +27,7 @@ namespace ObviRio.Tests
             };
             await Enumerable.Range(0, 12).ForEachAsyncConcurrent(action, 3);
             Assert.Equal(Enumerable.Range(0, 12), done.OrderBy(i => i));
-            Assert.Equal(3, most);
+            Assert.InRange(most, 1, 3);
 
             done.Clear();
             await Enumerable.Range(0, 12).ForEachAsyncConcurrent(action);

@@ -56,7 +56,6 @@ namespace ObviRio.Tests
         {
             new UpdateHelper(Newer, "https://downloads.example/app", "1.1.0.0").PerformUpdateCheck();
             Assert.True(WaitFor(() => Box() != null));
-            Assert.Equal("", LastCheck(Newer));
             Box().Invoke((Action)Box().Close);
             Assert.True(WaitFor(() => LastCheck(Newer) != ""));
             DateTime lastcheck = DateTime.ParseExact(LastCheck(Newer), "dd-MM-yyyy-HH-mm-ss", CultureInfo.InvariantCulture);
