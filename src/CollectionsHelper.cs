@@ -31,13 +31,17 @@ namespace ObviRio
 
                         tasksWithThrottler.Add(Task.Run(async () =>
                         {
-                            // Release sits in a continuation so the slot is returned whether
-                            // action succeeds or faults.
-                            await action(item).ContinueWith(res =>
+                            // Release sits in a finally so the slot is returned whether action
+                            // succeeds or faults, and a fault still reaches the caller.
+                            try
+                            {
+                                await action(item);
+                            }
+                            finally
                             {
                                 // action is completed, so decrement the number of currently running tasks
                                 semaphoreSlim.Release();
-                            });
+                            }
                         }));
                     }
 

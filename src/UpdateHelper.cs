@@ -61,7 +61,7 @@ namespace ObviRio
                         if(MessageBox.Show($"A New Version of the application is available! Would you like to download the latest update?\n\nYour Version: {localVersion}\nLatest Version:{serverVersion}", "", MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.Yes)
                         {
                             // Opens url through the shell, usually in the default browser.
-                            ProcessHelper.RunProcessAsync(url);
+                            ProcessHelper.RunProcessAsync(url).Dispose();
                         }
                     }
                     INIFile.WriteValue("", "lastcheck", DateTime.Now.ToString("dd-MM-yyyy-HH-mm-ss", CultureInfo.InvariantCulture));
@@ -73,7 +73,9 @@ namespace ObviRio
         {
             try
             {
-                string reply = new WebClient().DownloadString(apiUrl + appId);
+                string reply;
+                using (WebClient client = new WebClient())
+                    reply = client.DownloadString(apiUrl + appId);
                 XDocument loadedData = XDocument.Parse(reply);
                 serverVersion = loadedData.Element("appinfo").Element("version").Value;
                 string[] localversion = localVersion.Split('.');

@@ -43,7 +43,8 @@ namespace ObviRio.Win
         {
             Process process = InitProcess(filepath, args, true, verb, true);
             // Output is read to the end before WaitForExit, because waiting first could block once
-            // the output pipe fills.
+            // the output pipe fills. Standard error is drained alongside for the same reason.
+            process.BeginErrorReadLine();
             stdout = process.StandardOutput.ReadToEnd();
             process.WaitForExit();
             return process;

@@ -34,7 +34,10 @@ namespace ObviRio.Win
                 else
                     throw new ArgumentException("Invalid Registry Path!");
                 if (ret != null)
+                {
+                    ret.Dispose();
                     return true;
+                }
             }
             catch { }
             return false;
@@ -100,12 +103,17 @@ namespace ObviRio.Win
             // The target's Shell key must already exist; otherwise OpenKey returns null and the
             // call throws.
             if (!Exists(string.Format("HKEY_CLASSES_ROOT\\{0}\\Shell\\{1}", target, appname)))
-                OpenKey(string.Format("HKEY_CLASSES_ROOT\\{0}\\Shell", target)).CreateSubKey(appname);
+                using (RegistryKey key = OpenKey(string.Format("HKEY_CLASSES_ROOT\\{0}\\Shell", target)))
+                    key.CreateSubKey(appname).Dispose();
             if (!Exists(string.Format("HKEY_CLASSES_ROOT\\{0}\\Shell\\{1}\\command", target, appname)))
-                OpenKey(string.Format("HKEY_CLASSES_ROOT\\{0}\\Shell\\{1}", target, appname)).CreateSubKey("command");
-            OpenKey(String.Format("HKEY_CLASSES_ROOT\\{0}\\Shell\\{1}", target, appname)).SetValue("", title);
-            OpenKey(String.Format("HKEY_CLASSES_ROOT\\{0}\\Shell\\{1}", target, appname)).SetValue("icon", icon);
-            OpenKey(String.Format("HKEY_CLASSES_ROOT\\{0}\\Shell\\{1}\\command", target, appname)).SetValue("", command);
+                using (RegistryKey key = OpenKey(string.Format("HKEY_CLASSES_ROOT\\{0}\\Shell\\{1}", target, appname)))
+                    key.CreateSubKey("command").Dispose();
+            using (RegistryKey key = OpenKey(String.Format("HKEY_CLASSES_ROOT\\{0}\\Shell\\{1}", target, appname)))
+                key.SetValue("", title);
+            using (RegistryKey key = OpenKey(String.Format("HKEY_CLASSES_ROOT\\{0}\\Shell\\{1}", target, appname)))
+                key.SetValue("icon", icon);
+            using (RegistryKey key = OpenKey(String.Format("HKEY_CLASSES_ROOT\\{0}\\Shell\\{1}\\command", target, appname)))
+                key.SetValue("", command);
         }
 
         /// <summary>

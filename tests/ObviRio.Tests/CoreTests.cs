@@ -28,6 +28,8 @@ namespace ObviRio.Tests
             await Enumerable.Range(0, 12).ForEachAsyncConcurrent(action, 3);
             Assert.Equal(Enumerable.Range(0, 12), done.OrderBy(i => i));
             Assert.InRange(most, 1, 3);
+            await Assert.ThrowsAsync<InvalidOperationException>(() => Enumerable.Range(0, 4).ForEachAsyncConcurrent(
+                item => item == 2 ? Task.FromException(new InvalidOperationException()) : Task.CompletedTask, 2));
 
             done.Clear();
             await Enumerable.Range(0, 12).ForEachAsyncConcurrent(action);

@@ -1,6 +1,7 @@
 using System;
 using System.Dynamic;
 using System.IO;
+using System.Threading.Tasks;
 using Microsoft.Win32;
 using ObviRio.Win;
 using Xunit;
@@ -42,6 +43,8 @@ namespace ObviRio.Tests
             string stdout;
             Assert.Equal(0, ProcessHelper.RunProcess("/bin/echo", out stdout, "captured").ExitCode);
             Assert.Equal("captured\n", stdout);
+            Assert.True(Task.Run(() => ProcessHelper.RunProcess("/bin/sh", out stdout, "-c \"head -c 200000 /dev/zero >&2; echo done\"")).Wait(10000));
+            Assert.Equal("done\n", stdout);
             using (var process = ProcessHelper.RunProcessAsync("/bin/sleep", "10"))
             {
                 Assert.False(process.HasExited);
