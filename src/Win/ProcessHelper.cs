@@ -9,7 +9,7 @@ namespace ObviRio.Win
         /// UseShellExecute defaults to true on .NET Framework, so without the flag the file opens
         /// through the shell and Verb applies.
         /// </summary>
-        private static Process InitProcess(string filepath, string args = "", bool hidden = false, string verb = "", bool useShellExecute = false)
+        private static Process InitProcess(string filepath, string args = "", bool hidden = false, string verb = "", bool redirectOutput = false)
         {
             Process process = new Process();
             if (hidden)
@@ -19,7 +19,7 @@ namespace ObviRio.Win
             }
             // With this flag set, shell execution is turned off, which output redirection
             // requires. Verb then has no effect.
-            if(useShellExecute)
+            if(redirectOutput)
             {
                 process.StartInfo.UseShellExecute = false;
                 process.StartInfo.RedirectStandardOutput = true;
