@@ -32,6 +32,6 @@ namespace ObviRio.IO
             WriteToLog(Path.GetDirectoryName(logFilePath), Path.GetFileName(logFilePath), contents);
         }
 
-        public static string GenerateLogName() => "log-" + (DateTime.Now.Ticks / 10000).ToString() + ".log";
+        public static string GenerateLogName() => "log-" + (DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond).ToString() + ".log";
 	}
 }
