@@ -39,7 +39,7 @@ namespace ObviRio.Win
             StringBuilder stringBuilder = new StringBuilder(255);
             // The 255-character buffer includes the terminator, so longer values are cut to 254. A
             // missing key returns the empty default.
-            int i = GetPrivateProfileString(Section, Key, "", stringBuilder, 255, path);
+            GetPrivateProfileString(Section, Key, "", stringBuilder, 255, path);
             //stringBuilder转string 
             return stringBuilder.ToString();
         }
