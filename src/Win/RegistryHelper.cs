@@ -109,9 +109,10 @@ namespace ObviRio.Win
                 using (RegistryKey key = OpenKey(string.Format("HKEY_CLASSES_ROOT\\{0}\\Shell\\{1}", target, appname)))
                     key.CreateSubKey("command").Dispose();
             using (RegistryKey key = OpenKey(String.Format("HKEY_CLASSES_ROOT\\{0}\\Shell\\{1}", target, appname)))
+            {
                 key.SetValue("", title);
-            using (RegistryKey key = OpenKey(String.Format("HKEY_CLASSES_ROOT\\{0}\\Shell\\{1}", target, appname)))
                 key.SetValue("icon", icon);
+            }
             using (RegistryKey key = OpenKey(String.Format("HKEY_CLASSES_ROOT\\{0}\\Shell\\{1}\\command", target, appname)))
                 key.SetValue("", command);
         }
